@@ -1,0 +1,19 @@
+using UnityEngine;
+namespace Analytics
+{
+public enum EventRecordStatus
+{
+Failed = 0,
+Recorded = 1,
+UniqueCountExceeded = 2,
+ParamsCountExceeded = 3,
+LogCountExceeded = 4,
+LoggingDelayed = 5
+}
+}
+public enum OSNotificationPermission
+{
+NotDetermined = 0,
+Denied = 1,
+Authorized = 2,
+}

@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using SimpleJSON;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class MasaSecPopup : PopUp
+{
+    public Text title;
+
+    public int min;
+
+    public int max;
+
+    public Dictionary<string, TableButton> tables;
+
+    public TableButton sample;
+
+    public GridLayoutGroup layout;
+
+    public RectTransform containerRect;
+
+    public PopUp katilmaok;
+
+    private void Start()
+    {
+    }
+
+    private void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.Escape))
+        {
+            this.close();
+        }
+    }
+
+    public override void open()
+    {
+        base.open();
+
+        ObserverCenter.getInstance().AddObserver("onOdaoyuniptal", "onOdaoyuniptalReceived", base.gameObject);
+        ObserverCenter.getInstance().AddObserver("onOdaoyunekle", "onOdaoyunekleReceived", base.gameObject);
+        ObserverCenter.getInstance().AddObserver("onOdaoyunbasladi", "onOdaoyunbasladiReceived", base.gameObject);
+        ObserverCenter.getInstance().AddObserver("onKatilmaok", "onKatilmaokReceived", base.gameObject);
+        GoogleAnalyticsV3.instance.LogScreen("MasaSec");
+    }
+
+    public void onOdaoyuniptalReceived(JSONClass json)
+    {
+        this.removeTable((string)json["id"]);
+    }
+
+    public void onOdaoyunekleReceived(JSONClass json)
+    {
+        this.addTable(json);
+    }
+
+    public void onOdaoyunbasladiReceived(JSONClass json)
+    {
+        this.removeTable((string)json["id"]);
+    }
+
+    public void onKatilmaokReceived()
+    {
+        this.katilmaok.open();
+    }
+
+    public override void close()
+    {
+        if (SocketController.instance.gameConnection != null && SocketController.instance.gameConnection.IsConnected())
+        {
+            SocketController.instance.sendDisconnect();
+        }
+        if (this.containerRect != null)
+        {
+            while (this.containerRect.transform.childCount > 1)
+            {
+                Transform child = this.containerRect.transform.GetChild(1);
+                if (child != null && child.gameObject != null)
+                {
+                    UnityEngine.Object.DestroyImmediate(child.gameObject);
+                }
+            }
+        }
+        if (this.tables != null)
+        {
+            this.tables.Clear();
+        }
+        base.close();
+        OdaSecPopup.Instance.open();
+        GoogleAnalyticsV3.instance.LogScreen("AnaMenu");
+    }
+
+    public void Initialize(JSONClass json)
+    {
+        this.tables = new Dictionary<string, TableButton>();
+        this.title.text = GameSettings.roomName;
+        this.min = GameSettings.min;
+        this.max = GameSettings.max;
+        JSONArray jSONArray = (JSONArray)json["oyunlar"];
+        for (int i = 0; i < jSONArray.Count; i++)
+        {
+            this.addTable(jSONArray[i].AsObject);
+        }
+        this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (float)(this.tables.Count / 3 + 1) * this.layout.cellSize.y);
+    }
+
+    public void addTable(JSONClass tableInfo)
+    {
+        if (this.tables.ContainsKey((string)tableInfo["id"]))
+        {
+            this.updateTable(tableInfo);
+        }
+        else
+        {
+            this.newTable(tableInfo);
+        }
+        this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (float)(this.tables.Count / 3 + 1) * this.layout.cellSize.y);
+    }
+
+    public void removeTable(string id)
+    {
+        if (this.tables.ContainsKey(id))
+        {
+            if (this.tables[id] != null)
+            {
+                UnityEngine.Object.Destroy(this.tables[id].gameObject);
+            }
+            this.tables.Remove(id);
+        }
+        this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (float)(this.tables.Count / 3 + 1) * this.layout.cellSize.y);
+    }
+
+    public void newTable(JSONClass tableInfo)
+    {
+        TableButton tableButton = (TableButton)UnityEngine.Object.Instantiate(this.sample);
+        tableButton.transform.parent = this.sample.transform.parent;
+        tableButton.transform.localScale = new Vector3(1f, 1f, 1f);
+        tableButton.initialize((string)tableInfo["id"], (string)tableInfo["uyebilgi"]["username"], (string)tableInfo["puan"], (string)tableInfo["sayi"], (string)tableInfo["sure"], int.Parse((string)tableInfo["katlamali"]) == 1, (string)tableInfo["uyebilgi"]["id"], bool.Parse((string)tableInfo["hemen"]));
+        tableButton.gameObject.SetActive(true);
+        this.tables.Add((string)tableInfo["id"], tableButton);
+    }
+
+    public void updateTable(JSONClass tableInfo)
+    {
+        string key = (string)tableInfo["id"];
+        TableButton tableButton = this.tables[key];
+        string username = (string)tableInfo["uyebilgi"]["username"];
+        string puan = (string)tableInfo["puan"];
+        string sayi = (string)tableInfo["sayi"];
+        string sure = (string)tableInfo["sure"];
+        bool katlamali = int.Parse((string)tableInfo["katlamali"]) == 1;
+        string fuid = (string)tableInfo["uyebilgi"]["id"];
+        bool hemenoyna = bool.Parse((string)tableInfo["hemen"]);
+        tableButton.initialize((string)tableInfo["id"], username, puan, sayi, sure, katlamali, fuid, hemenoyna);
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+public class ObserverRemover : MonoBehaviour 
+{
+
+	void OnDestroy () 
+	{
+		ObserverCenter.getInstance().RemoveObserver(gameObject);
+	}
+}

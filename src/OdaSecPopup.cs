@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using SimpleJSON;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class OdaSecPopup : PopUp
+{
+    private Dictionary<int, ButtonOdaSec> roomDict;
+
+    public ButtonOdaSec sample;
+
+    public GridLayoutGroup layout;
+
+    public RectTransform containerRect;
+
+    public int min;
+
+    public int max;
+
+    public PopUp aralikPopUp;
+
+    public Text aralikText;
+
+    public static OdaSecPopup Instance;
+
+    public override void open()
+    {
+        OdaSecPopup.Instance = this;
+        base.open();
+        this.getRoomData();
+        GoogleAnalyticsV3.instance.LogScreen("OdaSec");
+    }
+
+    public void getRoomData()
+    {
+        this.min = PlayerPrefs.GetInt("min", 10);
+        this.max = PlayerPrefs.GetInt("max", 2000);
+        this.aralikText.text = Utils.numberFormat(this.min) + "-" + Utils.numberFormat(this.max);
+        if (this.roomDict == null)
+        {
+            this.roomDict = new Dictionary<int, ButtonOdaSec>();
+        }
+        HTTPController.instance.GetRooms(new HTTPController.Callback(this.onRoomsData));
+    }
+
+    public void Update()
+    {
+        if (Input.GetKey(KeyCode.Escape))
+        {
+            this.close();
+        }
+    }
+
+    public void onRoomsData(string response)
+    {
+        JSONNode jSONNode = JSON.Parse(response);
+        if (jSONNode != null)
+        {
+            JSONArray jSONArray = (JSONArray)(object)jSONNode["rooms"];
+            int num = 0;
+            string text = string.Empty;
+            if (LocalizationManager.instance.GetLocalizedValue("playerText") != null)
+            {
+                text = LocalizationManager.instance.GetLocalizedValue("playerText");
+            }
+            for (int i = 0; i < jSONArray.Count; i++)
+            {
+                int key = int.Parse((string)jSONArray[i]["id"]);
+                ButtonOdaSec buttonOdaSec;
+                if (this.roomDict.ContainsKey(key))
+                {
+                    buttonOdaSec = this.roomDict[key];
+                }
+                else
+                {
+                    buttonOdaSec = (ButtonOdaSec)UnityEngine.Object.Instantiate(this.sample);
+                    buttonOdaSec.transform.parent = this.sample.transform.parent;
+                    this.roomDict.Add(key, buttonOdaSec);
+                }
+                buttonOdaSec.port = int.Parse((string)jSONArray[i]["port"]);
+                buttonOdaSec.ip = (string)jSONArray[i]["host"];
+                buttonOdaSec.kisi = int.Parse((string)jSONArray[i]["online"]);
+                buttonOdaSec.maxPara = int.Parse((string)jSONArray[i]["max"]);
+                buttonOdaSec.minPara = int.Parse((string)jSONArray[i]["min"]);
+                buttonOdaSec.odaIsmi.text = (string)jSONArray[i]["isim"];
+                buttonOdaSec.kisiSayisi.text = (string)jSONArray[i]["online"] + " " + text;
+                buttonOdaSec.paraAraligi.text = Utils.numberFormat(buttonOdaSec.minPara) + " - " + Utils.numberFormat(buttonOdaSec.maxPara);
+                buttonOdaSec.transform.localScale = new Vector3(1f, 1f, 1f);
+                if (buttonOdaSec.minPara < this.min || buttonOdaSec.maxPara > this.max)
+                {
+                    buttonOdaSec.gameObject.SetActive(false);
+                }
+                else
+                {
+                    num++;
+                    buttonOdaSec.gameObject.SetActive(true);
+                }
+            }
+            this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (float)(num / 4 + 1) * this.layout.cellSize.y);
+        }
+    }
+
+    public void setMinMax(int value)
+    {
+        if (value == 0)
+        {
+            this.min = 10;
+            this.max = 2000;
+        }
+        else if (value == 1)
+        {
+            this.min = 2000;
+            this.max = 10000;
+        }
+        else if (value == 2)
+        {
+            this.min = 10000;
+            this.max = 100000;
+        }
+        else if (value == 3)
+        {
+            this.min = 100000;
+            this.max = 5000000;
+        }
+        this.aralikText.text = Utils.numberFormat(this.min) + "-" + Utils.numberFormat(this.max);
+        PlayerPrefs.SetInt("min", this.min);
+        PlayerPrefs.SetInt("max", this.max);
+        this.updateButtons();
+        this.aralikPopUp.close();
+    }
+
+    public void updateButtons()
+    {
+        int num = 0;
+        foreach (KeyValuePair<int, ButtonOdaSec> current in this.roomDict)
+        {
+            if (current.Value.minPara < this.min || current.Value.maxPara > this.max)
+            {
+                current.Value.gameObject.SetActive(false);
+            }
+            else
+            {
+                num++;
+                current.Value.gameObject.SetActive(true);
+            }
+        }
+        this.containerRect.transform.localPosition = new Vector2(0f, 0f);
+        this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (float)(num / 4 + 1) * this.layout.cellSize.y);
+    }
+
+    public void toggleAralikPopup()
+    {
+        if (this.aralikPopUp.gameObject.activeInHierarchy)
+        {
+            this.aralikPopUp.close();
+        }
+        else
+        {
+            this.aralikPopUp.open();
+        }
+    }
+
+    public override void close()
+    {
+        base.close();
+        GoogleAnalyticsV3.instance.LogScreen("AnaMenu");
+    }
+}
