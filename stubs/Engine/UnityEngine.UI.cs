@@ -1,0 +1,139 @@
+/*
+ * Stand-in for Unity's UI package (UnityEngine.UI, UnityEngine.Events, UnityEngine.EventSystems): plain
+ * components holding the values the scripts set and read. Text changes are printed, so a person can
+ * follow what the game shows; nothing is drawn.
+ */
+using System;
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+using UnityEngine.Events;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public class UnityEvent
+    {
+        readonly List<UnityAction> listeners = new List<UnityAction>();
+
+        public void AddListener(UnityAction call) { listeners.Add(call); }
+
+        public void RemoveAllListeners() { listeners.Clear(); }
+
+        public void Invoke()
+        {
+            foreach (UnityAction call in listeners.ToArray()) call();
+        }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class UIBehaviour : MonoBehaviour
+    {
+        public virtual bool IsActive() { return isActiveAndEnabled; }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Graphic : UIBehaviour
+    {
+        public virtual Color color { get; set; } = Color.white;
+
+        public RectTransform rectTransform { get { return (RectTransform)transform; } }
+    }
+
+    public class Text : Graphic
+    {
+        string value = string.Empty;
+
+        public string text
+        {
+            get { return value; }
+            set
+            {
+                if (this.value == value) return;
+                this.value = value;
+                if (!gameObject.isPrefab && !EngineHost.building) EngineHost.Print("[text] " + gameObject.Path() + ": " + value);
+            }
+        }
+    }
+
+    public class Image : Graphic
+    {
+        public Sprite sprite;
+        public float fillAmount = 1f;
+
+        public void SetNativeSize()
+        {
+            if (sprite != null) rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height);
+        }
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable = true;
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+    }
+
+    public class Slider : Selectable
+    {
+        float current;
+        public float minValue;
+        public float maxValue = 1f;
+
+        public float value
+        {
+            get { return Math.Max(minValue, Math.Min(maxValue, current)); }
+            set { current = value; }
+        }
+    }
+
+    public class InputField : Selectable
+    {
+        public string text = string.Empty;
+    }
+
+    public class ScrollRect : UIBehaviour { }
+
+    public class CanvasScaler : UIBehaviour
+    {
+        public Vector2 referenceResolution = new Vector2(800f, 600f);
+    }
+
+    public class LayoutGroup : UIBehaviour { }
+
+    public class VerticalLayoutGroup : LayoutGroup { }
+
+    public class GridLayoutGroup : LayoutGroup
+    {
+        public Vector2 cellSize = new Vector2(100f, 100f);
+    }
+
+    public class VertexHelper
+    {
+        readonly List<UIVertex> stream = new List<UIVertex>();
+
+        public void GetUIVertexStream(List<UIVertex> vertices)
+        {
+            vertices.Clear();
+            vertices.AddRange(stream);
+        }
+
+        public void Clear() { stream.Clear(); }
+
+        public void AddUIVertexTriangleStream(List<UIVertex> vertices) { stream.AddRange(vertices); }
+    }
+
+    public abstract class BaseMeshEffect : UIBehaviour
+    {
+        public abstract void ModifyMesh(VertexHelper vh);
+    }
+}
