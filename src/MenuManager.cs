@@ -214,7 +214,7 @@ public class MenuManager : MonoBehaviour
 
     public void onPuanReceived(JSONClass oyunInfo)
     {
-        GameSettings.myUser.Money = Utils.numberFormat(long.Parse((string)oyunInfo["puan"]));
+        GameSettings.myUser.Money = (string)oyunInfo["puan"];
         this.updatePuan();
     }
 

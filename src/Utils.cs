@@ -1,12 +1,8 @@
 using System;
 using UnityEngine;
 
-public class Utils
+public static class Utils
 {
-    public Utils()
-    {
-    }
-
     public static string FixTurkishCharacters(string s)
 	{
 		s = s.Replace ("]c[", "ç");
@@ -27,11 +23,11 @@ public class Utils
 		return s;
 	}
 
-    public static string numberFormat(long number)
+    public static string numberFormat(this long number)
     {
         return number.ToString("N0");
     }
-	public static string GetFirstName(String name){
+	public static string GetFirstName(this String name){
 		string[] names = name.Split (" ".ToCharArray ());
 		if (names.Length > 2) {
 			if (names [0].ToLower ().CompareTo ("tc") > -1) {

@@ -1,0 +1,6 @@
+public class Game2
+{
+    public string ip;
+
+    public int port;
+}
