@@ -71,6 +71,15 @@ public class LoginManager : MonoBehaviour
         GameSettings.facebookID = GameSettings.myUser.Fuid;
         GameSettings.hediyePuan = (long)jSONNode["hediye"].AsInt;
         GameSettings.hediye = GameSettings.hediyePuan > 0L;
+        if (jSONNode["popup"] != null)
+        {
+            MultiPurposePop.type = (string)jSONNode["popup"]["type"];
+            if (jSONNode["popup"]["data"] != null)
+            {
+                MultiPurposePop.data = (string)jSONNode["popup"]["data"];
+            }
+            MultiPurposePop.isDestroyed = false;
+        }
         PlayerPrefs.SetString("loginType", this.loginType);
         Fader.fade(6f, Color.black, true, 1);
     }

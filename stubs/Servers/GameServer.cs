@@ -258,6 +258,7 @@ public sealed partial class ServerHost
                 t.Running = true;
                 Log($"table {t.Id}: opening dice white {white} black {black}, {t.Sira} starts");
                 ToTable(t, Tip("oyunbaslat"));
+                if (duyuru != null) ToTable(t, new JObject { ["tip"] = "duyuru", ["mesaj"] = duyuru });
                 ToTable(t, new JObject { ["tip"] = "oyunsira", ["renk"] = t.Sira });
                 break;
             case "oyunzarat":

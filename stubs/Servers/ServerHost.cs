@@ -48,6 +48,8 @@ public sealed partial class ServerHost
     readonly object gate = new();
     readonly Random rnd;
     readonly string duyuru, roomHost;
+    /// <summary>The menu's multi-purpose popup that a login turns on (type rate, link, storeLink or store); null: none.</summary>
+    public string PopupType = "rate", PopupData;
     readonly int capacity, bonusWait;
     readonly Dictionary<string, User> users = new();
     readonly Dictionary<string, string> devices = new();          // device_id -> guest user id
@@ -215,6 +217,7 @@ public sealed partial class ServerHost
         u.LoginDay = today;
         u.Hash = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
         var reply = new JObject { ["uyebilgi"] = u.Json(), ["uhash"] = u.Hash, ["hediye"] = gift ? "500" : "0" };
+        if (PopupType != null) reply["popup"] = PopupData == null ? new JObject { ["type"] = PopupType } : new JObject { ["type"] = PopupType, ["data"] = PopupData };
         if (gift) u.Add(500);   // the reply shows the points before the gift; the client adds it itself
         return reply.ToString(Formatting.None);
     }
