@@ -5,6 +5,8 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 
@@ -15,14 +17,37 @@ namespace UnityEngine.Events
     public class UnityEvent
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
+        readonly List<KeyValuePair<Object, MethodInfo>> persistent = new List<KeyValuePair<Object, MethodInfo>>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
+
+        /// <summary>Host: a call set in the inspector (a method of a scene object). Unlike AddListener's, it
+        /// stays when the object is cloned, and then calls the clone's own component.</summary>
+        public void AddPersistentListener(UnityAction call)
+        {
+            persistent.Add(new KeyValuePair<Object, MethodInfo>((Object)call.Target, call.Method));
+        }
 
         public void RemoveAllListeners() { listeners.Clear(); }
 
         public void Invoke()
         {
+            foreach (var call in persistent.ToArray())
+            {
+                if (call.Key == null) continue;
+                try { call.Value.Invoke(call.Key, null); }
+                catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+            }
             foreach (UnityAction call in listeners.ToArray()) call();
+        }
+
+        /// <summary>Instantiate: a new event with the persistent calls pointed at the clone (runtime listeners are not copied).</summary>
+        internal UnityEvent CloneFor(Dictionary<Object, Object> map)
+        {
+            var copy = (UnityEvent)Activator.CreateInstance(GetType());
+            foreach (var call in persistent)
+                copy.persistent.Add(new KeyValuePair<Object, MethodInfo>(call.Key != null && map.TryGetValue(call.Key, out Object to) ? to : call.Key, call.Value));
+            return copy;
         }
     }
 }

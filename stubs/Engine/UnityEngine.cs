@@ -294,6 +294,7 @@ namespace UnityEngine
         static object Remap(object value, Dictionary<Object, Object> map)
         {
             if (value is Object o) return map.TryGetValue(o, out Object mapped) ? mapped : o;
+            if (value is Events.UnityEvent ev) return ev.CloneFor(map);
             if (value is Array array && typeof(Object).IsAssignableFrom(array.GetType().GetElementType()))
             {
                 Array copy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
