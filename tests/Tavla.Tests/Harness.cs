@@ -25,8 +25,8 @@ public static class Harness
         ready = true;
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        HttpPort = FreePorts(1);
-        RoomPort = FreePorts(4);
+        HttpPort = FreePorts(5);
+        RoomPort = HttpPort + 1;
         Environment.SetEnvironmentVariable("TAVLA_API_URL", "http://127.0.0.1:" + HttpPort);
         Environment.SetEnvironmentVariable("TAVLA_PREFS_DIR", Path.Combine(Path.GetTempPath(), "tavla-tests-" + Environment.ProcessId));
         Servers = global::Servers.ServerHost.Start(HttpPort, RoomPort, 7, "Duyuru metni", bonusWaitSeconds: 2);
@@ -85,6 +85,7 @@ public static class Harness
         EngineHost.LoadLevelNow(0);
         if (button != null) Run("click " + button);
         Assert.True(RunUntil(() => EngineHost.loadedLevel == 1 && MenuManager.instance != null && MenuManager.instance.gameObject.activeInHierarchy));
+        Frames(0.1f);
         lock (Screen) Screen.Clear();
     }
 

@@ -95,7 +95,9 @@ public class PartsTests
         center.AddObserver("data", "onData", r.gameObject);
         center.AddObserver("ping", "onPing", r.gameObject);
         Assert.NotNull(r.GetComponent<ObserverRemover>());
-        Task.Run(() => center.PostMessage("data", JSON.Parse("{\"x\":\"1\"}").AsObject)).Wait();
+        var socketThread = new Thread(() => center.PostMessage("data", JSON.Parse("{\"x\":\"1\"}").AsObject));
+        socketThread.Start();
+        socketThread.Join();
         center.PostMessage("ping", "123");
         Assert.Empty(r.got);
         Harness.Frames(0.05f);
