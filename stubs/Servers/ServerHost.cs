@@ -232,7 +232,7 @@ public sealed partial class ServerHost
         {
             do { n = ++guestCount; id = "99900000" + n.ToString("D4"); } while (users.ContainsKey(id));
         }
-        var u = new User { Id = id, Name = "Misafir " + n };
+        var u = new User { Id = id, Name = "Misafir" + n };
         users[id] = u;
         return u;
     }
