@@ -285,7 +285,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     bool serialized = f.IsPublic || f.IsDefined(typeof(SerializeField), false);
-                    if (!engineType && (!serialized || (f.Attributes & FieldAttributes.NotSerialized) != 0)) continue;
+                    if (!engineType && (!serialized || f.IsDefined(typeof(NonSerializedAttribute), false))) continue;
                     f.SetValue(to, Remap(f.GetValue(from), map));
                 }
             }
