@@ -360,6 +360,7 @@ public sealed partial class ServerHost
         Send(c, Tip("login"));
         Send(c, new JObject { ["tip"] = "odauyelistesi", ["oyunlar"] = new JArray(c.Room.Tables.Where(x => x.Joiner == null).Select(x => TableJson(x))) });
         if (duyuru != null) Send(c, new JObject { ["tip"] = "duyuru", ["mesaj"] = duyuru });
+        Send(c, new JObject { ["tip"] = "puan", ["puan"] = c.User.Puan.ToString() });   // the points as the server keeps them
     }
 
     // A player that only waits alone at its own open table may start or join another: that table goes.

@@ -11,7 +11,7 @@ internal static class Program
     {
         int? seed = int.TryParse(Env("TAVLA_SEED"), out var s) ? s : null;
         var host = ServerHost.Start(Env("TAVLA_HTTP_PORT", 8480), Env("TAVLA_ROOM_PORT", 8481), seed, Env("TAVLA_DUYURU"),
-            Env("TAVLA_ROOM_HOST") ?? "127.0.0.1", Env("TAVLA_ROOM_CAPACITY", 100), Env("TAVLA_BONUS_WAIT", 60));
+            Env("TAVLA_ROOM_HOST") ?? "127.0.0.1", Env("TAVLA_ROOM_CAPACITY", 145), Env("TAVLA_BONUS_WAIT", 60));
         host.PopupType = Env("TAVLA_POPUP") ?? "rate";
         host.PopupData = Env("TAVLA_POPUP_DATA");
         var done = new ManualResetEventSlim();

@@ -68,7 +68,7 @@ public sealed partial class ServerHost
     }
 
     public static ServerHost Start(int httpPort, int firstRoomPort, int? seed = null, string duyuru = null,
-        string roomHost = "127.0.0.1", int roomCapacity = 100, int bonusWaitSeconds = 60)
+        string roomHost = "127.0.0.1", int roomCapacity = 145, int bonusWaitSeconds = 60)
     {
         var h = new ServerHost(seed, duyuru, roomHost, roomCapacity, bonusWaitSeconds);
         try

@@ -156,7 +156,6 @@ public class GameTests : IDisposable
     [Fact]
     public void G3_Roll_with_autoZar_shows_both_the_dice_and_makes_them_the_moves()
     {
-        // (the turn passing on a roll with no legal move needs a position random dice give only by chance: not tested)
         Setup(Started, autoZar: true);
         if (sira == "s") SeatTurn();
         JArray zar = (JArray)seat.Wait("oyunzar")["zarlar"];
@@ -166,6 +165,19 @@ public class GameTests : IDisposable
         Assert.True(Harness.Shows("[sound] zar"));
         Assert.False(Harness.Shows("[show] Canvas/GameStateController/zarButton"));
         if (Game.isPlayersTurn()) Assert.Equal(a == b ? new[] { a, b, a, b } : new[] { a, b }, Top.zarlar);
+    }
+
+    [Fact]
+    public void G3_A_roll_with_no_legal_move_passes_the_turn()
+    {
+        Setup(Started);
+        if (!Game.isPlayersTurn()) SeatTurn();
+        Assert.True(Harness.RunUntil(() => Game.zarButton.activeSelf));
+        Top.pul_b = Enumerable.Repeat(90, 15).ToArray();
+        Top.pul_s = new[] { 1, 1, 2, 2, 3, 3, 4, 4, 5, 5, 6, 6, 24, 24, 24 };
+        Harness.Run("click zarButton");
+        Assert.Empty((JArray)seat.Wait("oyunsira")["pullar"]);
+        Assert.False(Game.isPlayersTurn());
     }
 
     [Fact]
