@@ -152,6 +152,35 @@ public class PartsTests
     }
 
     [Fact]
+    public void P6_Carousel_items_snap_to_the_nearest_and_the_editor_widens_the_screen_ratio()
+    {
+        Harness.Login();
+        Carousel carousel = Harness.Find<Carousel>("Carousel");
+        Assert.Equal(new[] { "carouselItem1", "carouselItem2", "carouselItem3" }, carousel.items.Select(i => i.button.name));
+        Assert.Same(carousel.sprites[2], carousel.items[0].itemImage.sprite);
+        float step = carousel.width * carousel.screenRatio, canvasX = carousel.canvas.transform.position.x;
+        carousel.transform.position = new Vector3(canvasX + 0.7f * step, carousel.transform.position.y);
+        carousel.Moving();
+        Harness.Frames(2f);
+        Assert.Equal(1, carousel.currentIndex);
+        Assert.Equal(canvasX + step, carousel.transform.position.x, 1);
+        Assert.Equal(1f, carousel.items[1].button.transform.localScale.x, 2);
+        Assert.True(carousel.items[0].button.transform.localScale.x < 1f);
+        carousel.Instantiate2();
+        Assert.Equal(3, carousel.transform.childCount);
+        GameObject camera = EngineHost.FindAll("Main Camera").First();
+        camera.SendMessage("OnPreRender", null);
+        Assert.Equal(step, carousel.width * carousel.screenRatio);
+        carousel.screenRatio = 0f;
+        Application.isEditor = true;
+        Application.isPlaying = false;
+        camera.SendMessage("OnPreRender", null);
+        Application.isEditor = false;
+        Application.isPlaying = true;
+        Assert.Equal(Screen.width / GameObject.Find("Canvas").GetComponent<CanvasScaler>().referenceResolution.x, carousel.screenRatio);
+    }
+
+    [Fact]
     public void P7_Gradient_colours_from_bottom_to_top_and_NoCollision_lets_clicks_through()
     {
         Gradient gradient = Make<Gradient>();
