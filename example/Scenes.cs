@@ -440,7 +440,7 @@ public static class Scenes
             if (c.GetType().Assembly != typeof(PopUp).Assembly) continue;
             foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
             {
-                if (f.GetValue(c) != null || f.IsNotSerialized) continue;
+                if (f.GetValue(c) != null || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                 Type t = f.FieldType;
                 object value;
                 if (t == typeof(string)) value = string.Empty;
