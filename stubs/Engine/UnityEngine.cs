@@ -528,7 +528,6 @@ namespace UnityEngine
             if (finished) return;
             if (owner.destroyed || !owner.gameObject.activeInHierarchy) { finished = true; return; }
             if (routine.Current is WWW www && !www.isDone) return;
-            if (routine.Current is Coroutine inner && !inner.finished) return;
             try { if (!routine.MoveNext()) finished = true; }
             catch (Exception e)
             {
@@ -594,8 +593,6 @@ namespace UnityEngine
             parentValue.children.Remove(this);
             parentValue.children.Insert(0, this);
         }
-
-        public int GetSiblingIndex() { return parentValue == null ? 0 : parentValue.children.IndexOf(this); }
 
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
     }
@@ -666,7 +663,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { EngineHost.Print(message == null ? "Null" : message.ToString()); }
-        public static void LogWarning(object message) { Log(message); }
         public static void LogError(object message) { EngineHost.Print("[log error] " + message); }
     }
 
