@@ -172,7 +172,10 @@ public class Board : MonoBehaviour{
             } else {
                 index = 25;
             }
-        } else if (index == 93 || index < 0 || index == 92 || index > 24) {
+        } else if (index == 93 || index == 92) {
+            //Toplanan pullar renge göre: oyuncununki r1-r2, rakibinki r2-r1
+            index = (index == 93) == GameStateController.isPlayerWhite ? 26 : 27;
+        } else if (index < 0 || index > 24) {
             if (GameStateController.instance.isPlayersTurn()) {
                 //r1-r2
                 index = 26;

@@ -121,7 +121,8 @@ public class Carousel : MonoBehaviour
             }
         }
 
-        items = new item[sprites.Length];
+        count = Math.Min(count, sprites.Length);
+        items = new item[count];
 
         buttonPrefab = Resources.Load<Button>("Prefabs/carouselButton");
 
@@ -201,7 +202,7 @@ public class Carousel : MonoBehaviour
 			}
 		}
 
-		items = new item[sprites.Length];
+		items = new item[count];
 
 		buttonPrefab = Resources.Load<Button>("Prefabs/carouselButton");
 

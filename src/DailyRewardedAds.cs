@@ -35,7 +35,7 @@ public class DailyRewardedAds : MonoBehaviour
 
 	public void ShowRewardedAd()
 	{
-		if (Advertisement.IsReady("rewardedVideo"))
+		if (Advertisement.IsReady(placementId + DailyBonusItem.GetComponent<DailyBonusItem>().id))
 		{
 			var options = new ShowOptions { resultCallback = HandleShowResult };
 			// The result arrives later through HandleShowResult, not when this call returns.

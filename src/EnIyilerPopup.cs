@@ -69,14 +69,14 @@ public class EnIyilerPopup : PopUp
 		{
 			LeaderboardItem item = Instantiate(sample) as LeaderboardItem;
 			// The top row shows firstImage in place of a number, and every other row shows its
-			// zero-based index.
+			// place, counted from 1.
 			if (i == 0)
 			{
 				item.firstImage.SetActive(true);
 			}
 			else
 			{
-				item.placeText.text = i.ToString();
+				item.placeText.text = (i + 1).ToString();
 			}
 			item.nameText.text = (string) rootArray[i]["username"];
 

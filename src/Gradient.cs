@@ -58,7 +58,8 @@ public class Gradient : BaseMeshEffect
             }
         }
 
-        var uiElementHeight = topY - bottomY;
+        // Equal bounds would divide by zero; every vertex then takes bottomColor.
+        var uiElementHeight = topY > bottomY ? topY - bottomY : 1f;
 
         for (var i = 0; i < count; i++)
         {

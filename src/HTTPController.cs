@@ -103,7 +103,7 @@ public class HTTPController : MonoBehaviour
 
 		www.LoadImageIntoTexture(textFb2);
 
-		if(img != null)
+		if(img != null && string.IsNullOrEmpty(www.error))
 		{
 			img.sprite = Sprite.Create(textFb2, new Rect(0, 0, textFb2.width, textFb2.height), new Vector2(0,0));
 		}

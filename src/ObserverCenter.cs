@@ -58,14 +58,16 @@ public class ObserverCenter : MonoBehaviour {
 			try
 			{
 				
-				foreach (Notification notification in notifications)
+				// A receiver may post again while these are sent; what it posts waits for the next frame.
+				Notification[] pending = notifications.ToArray();
+				notifications.Clear();
+				foreach (Notification notification in pending)
 				{
 					if(notification.Receiver != null) 
 					{
 						notification.Receiver.SendMessage(notification.MethodName, notification.Data, SendMessageOptions.DontRequireReceiver);
 					}
 				}
-				notifications.Clear();
 			}
 			finally
 			{

@@ -64,6 +64,11 @@ public class OdaSecPopup : PopUp
             {
                 text = LocalizationManager.instance.GetLocalizedValue("playerText");
             }
+            // A room no longer listed stays hidden; the rooms listed are shown again below.
+            foreach (ButtonOdaSec oldButton in this.roomDict.Values)
+            {
+                oldButton.gameObject.SetActive(false);
+            }
             for (int i = 0; i < jSONArray.Count; i++)
             {
                 int key = int.Parse((string)jSONArray[i]["id"]);

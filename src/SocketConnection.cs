@@ -19,6 +19,7 @@ public class SocketConnection  {
 	private string host = string.Empty;
 	private String delimiter = string.Empty;
 	private StringBuilder incomingData = new StringBuilder();
+	private Decoder decoder = Encoding.UTF8.GetDecoder();
 	
 	public delegate void OnConnect (SocketConnection con);
 	public delegate void OnDisconnect (SocketConnection con);
@@ -40,12 +41,13 @@ public class SocketConnection  {
 
 	public void CloseConnection()
 	{
-		this.socket.Close ();
+		if (this.socket != null)
+			this.socket.Close ();
 	}
 	
 	public bool IsConnected()
 	{
-		return this.socket.Connected;
+		return this.socket != null && this.socket.Connected;
 	}
 
 	public void Connect()
@@ -67,19 +69,34 @@ public class SocketConnection  {
 			IPEndPoint remoteEP = new IPEndPoint(ipAddress, this.port);
 			
 			
-			this.socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			this.socket = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 			this.socket.NoDelay  = true;
 			this.socket.BeginConnect( remoteEP,new AsyncCallback(ConnectCallback), socket);
 
 			
 		}catch(Exception e){
 			Debug.Log (e);
+			if (this.onDisconnect != null)
+			{
+				this.onDisconnect(this);
+			}
 		}
 	}
 	
 	private void ConnectCallback(IAsyncResult ar)
 	{
-		this.socket.EndConnect(ar);
+		try
+		{
+			this.socket.EndConnect(ar);
+		}catch(Exception e){
+			Debug.Log(e);
+			this.socket.Close();
+			if (this.onDisconnect != null)
+			{
+				this.onDisconnect(this);
+			}
+			return;
+		}
 		Debug.Log("Socket connected to " + this.socket.RemoteEndPoint.ToString());
 		
 		SetupReceive();
@@ -125,7 +142,9 @@ public class SocketConnection  {
 			
 			if (bytesRead > 0)
 			{
-				string incoming = Encoding.UTF8.GetString(buffer, 0, bytesRead);
+				// a character split between two reads is kept by the decoder until its last byte comes
+				char[] chars = new char[Encoding.UTF8.GetMaxCharCount(bytesRead)];
+				string incoming = new string(chars, 0, decoder.GetChars(buffer, 0, bytesRead, chars, 0));
 
 				// append incoming data to previous data in case message was spanned accross multiple packages
 				incomingData.Append(incoming); 
@@ -164,7 +183,11 @@ public class SocketConnection  {
 			}
 		}catch(Exception e)
 		{
-			this.onDisconnect(this);
+			if(this.onDisconnect != null)
+			{
+				this.onDisconnect(this);
+			}
+			this.socket.Close();
 		}
 	}
 }

@@ -30,7 +30,7 @@ public static class Utils
 	public static string GetFirstName(this String name){
 		string[] names = name.Split (" ".ToCharArray ());
 		if (names.Length > 2) {
-			if (names [0].ToLower ().CompareTo ("tc") > -1) {
+			if (names [0].ToLower ().CompareTo ("tc") == 0) {
 				return names [1];
 			} else {
 				return names[0];

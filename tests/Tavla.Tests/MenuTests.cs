@@ -240,6 +240,7 @@ public class MenuTests
         Assert.Equal(Api("toplist").Select(u => u["username"] + " " + ((long)u["puan"]).numberFormat()), rows.Select(r => r.nameText.text + " " + r.mlText.text));
         Assert.True(rows[0].firstImage.activeSelf);
         Assert.False(rows[1].firstImage.activeSelf);
+        Assert.Equal("2", rows[1].placeText.text);
         Assert.Equal(rows.Count * 80 * 0.85f, popup.containerRect.sizeDelta.y, 2);
 
         Run("click enIyilerPopupKapat");

@@ -85,6 +85,7 @@ public class PartsTests
         public List<string> got = new List<string>();
         public void onData(JSONClass data) { got.Add((string)data["x"]); }
         public void onPing() { got.Add("ping"); }
+        public void onRepost() { got.Add("repost"); ObserverCenter.getInstance().PostMessage("ping", "123"); }
     }
 
     [Fact]
@@ -107,10 +108,14 @@ public class PartsTests
         Harness.Frames(0.05f);
         Assert.Equal(2, r.got.Count);
         center.AddObserver("ping", "onPing", r.gameObject);
+        center.AddObserver("repost", "onRepost", r.gameObject);
+        center.PostMessage("repost", "123");
+        Harness.Frames(0.1f);
+        Assert.Equal(new[] { "1", "ping", "repost", "ping" }, r.got);
         UnityEngine.Object.DestroyImmediate(r.gameObject);
         center.PostMessage("ping", "123");
         Harness.Frames(0.05f);
-        Assert.Equal(2, r.got.Count);
+        Assert.Equal(4, r.got.Count);
     }
 
     [Fact]
@@ -149,6 +154,12 @@ public class PartsTests
         peer.Close();
         Assert.True(Harness.RunUntil(() => closed));
         listener.Stop();
+        SocketConnection refused = SocketConnection.createConnection("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, "\n");
+        bool refusedClosed = false;
+        refused.onDisconnect = c => refusedClosed = true;
+        refused.Connect();
+        Assert.True(Harness.RunUntil(() => refusedClosed));
+        Assert.False(refused.IsConnected());
     }
 
     [Fact]
@@ -168,6 +179,13 @@ public class PartsTests
         Assert.True(carousel.items[0].button.transform.localScale.x < 1f);
         carousel.Instantiate2();
         Assert.Equal(3, carousel.transform.childCount);
+        carousel.count = 2;
+        carousel.Instantiate2();
+        Assert.Equal(2, carousel.items.Length);
+        carousel.count = 4;
+        carousel.Instantiate();
+        Assert.Equal(3, carousel.items.Length);
+        Assert.Same(carousel.sprites[0], carousel.items[2].itemImage.sprite);
         GameObject camera = EngineHost.FindAll("Main Camera").First();
         camera.SendMessage("OnPreRender", null);
         Assert.Equal(step, carousel.width * carousel.screenRatio);
@@ -203,6 +221,7 @@ public class PartsTests
         Assert.Equal("1,234,567", 1234567L.numberFormat());
         Assert.Equal("Ali", "Ali Veli".GetFirstName());
         Assert.Equal("Veli", "TC Veli Can".GetFirstName());
+        Assert.Equal("Zeynep", "Zeynep Nur Kaya".GetFirstName());
     }
 
     [Fact]
@@ -273,6 +292,7 @@ public class PartsTests
             GameStateController.isPlayerWhite = white;
             foreach (int i in Enumerable.Range(1, 24).Concat(new[] { 90, 91 })) Assert.Equal(i, board.c2s(board.s2c(i)));
             Assert.Equal(white ? 24 : 25, board.s2c(90));
+            Assert.Equal(white ? new[] { 26, 27 } : new[] { 27, 26 }, new[] { board.s2c(93), board.s2c(92) });
         }
         GameStateController.isPlayerWhite = true;
         Assert.Equal(0, board.s2c(1));
