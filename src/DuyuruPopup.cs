@@ -12,6 +12,6 @@ public class DuyuruPopup : PopUp {
     public override void open(JSONClass data)
     {
         base.open();
-        text.text= (string) data["mesaj"];
+        text.text= data["mesaj"];
     }
 }

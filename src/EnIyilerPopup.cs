@@ -67,7 +67,7 @@ public class EnIyilerPopup : PopUp
 		JSONArray rootArray = (JSONArray) root["toplist"];
 		for (int i = 0; i < rootArray.Count; i++)
 		{
-			LeaderboardItem item = Instantiate(sample) as LeaderboardItem;
+			LeaderboardItem item = Instantiate(sample);
 			// The top row shows firstImage in place of a number, and every other row shows its
 			// place, counted from 1.
 			if (i == 0)
@@ -78,7 +78,7 @@ public class EnIyilerPopup : PopUp
 			{
 				item.placeText.text = (i + 1).ToString();
 			}
-			item.nameText.text = (string) rootArray[i]["username"];
+			item.nameText.text = rootArray[i]["username"];
 
 			item.mlText.text = Utils.numberFormat(long.Parse(rootArray[i]["puan"]));
 

@@ -168,12 +168,12 @@ public class GameStateController : MonoBehaviour {
     }
 
     public void onOdaoyunmesajReceived(JSONClass oyunInfo) {
-        if(String.Compare((string)oyunInfo["uyebilgi"]["id"] , GameSettings.myUser.Fuid, StringComparison.Ordinal) == 0) {
-            chat.newMessage((string)oyunInfo["mesaj"] , true , string.Empty);
+        if(String.Compare(oyunInfo["uyebilgi"]["id"] , GameSettings.myUser.Fuid, StringComparison.Ordinal) == 0) {
+            chat.newMessage(oyunInfo["mesaj"] , true , string.Empty);
         } else {
-            chatNotifText.text = (string)oyunInfo["mesaj"];
+            chatNotifText.text = oyunInfo["mesaj"];
             chatNotif.open();
-            chat.newMessage((string)oyunInfo["mesaj"], false, string.Empty);
+            chat.newMessage(oyunInfo["mesaj"], false, string.Empty);
         }
     }
 	public void onHatalipulReceived() {
@@ -192,7 +192,7 @@ public class GameStateController : MonoBehaviour {
     }
 
 	public void OnOyunZarReceived(JSONClass oyunInfo) {
-        Dice.roll(int.Parse((string)oyunInfo["zarlar"][0]), int.Parse((string)oyunInfo["zarlar"][1]));
+        Dice.roll(int.Parse(oyunInfo["zarlar"][0]), int.Parse(oyunInfo["zarlar"][1]));
 		dice.rollDice ();
 
 	}
@@ -243,7 +243,7 @@ public class GameStateController : MonoBehaviour {
 			toggleZarButton (true);
 
 		} else {
-			bool a = String.Compare ((string)oyunInfo ["renk"], "b", StringComparison.Ordinal) == 0;
+			bool a = String.Compare (oyunInfo ["renk"], "b", StringComparison.Ordinal) == 0;
 			Board.instance.gameRecord.Peek ().isWhite = a;
 			toggleZarButton(isPlayersTurn());
 		}
@@ -272,7 +272,7 @@ public class GameStateController : MonoBehaviour {
 	}
 
 	public void onPuanReceived(JSONClass oyunInfo) {
-		GameSettings.myUser.Money = (string) oyunInfo["puan"];
+		GameSettings.myUser.Money = oyunInfo["puan"];
 	}
 
     public void onIkiyeKatlaKabulReceived() {
@@ -294,7 +294,7 @@ public class GameStateController : MonoBehaviour {
 
     public void onGirisistekReceived(JSONClass oyunInfo) {
         girisIstekPop.open();
-        girisIstekPop.Initialize(((string)oyunInfo["uyebilgi"]["username"]).GetFirstName(), Int64.Parse((string)oyunInfo["uyebilgi"]["puan"]), (string)oyunInfo["uyebilgi"]["id"]);
+        girisIstekPop.Initialize(((string)oyunInfo["uyebilgi"]["username"]).GetFirstName(), Int64.Parse(oyunInfo["uyebilgi"]["puan"]), oyunInfo["uyebilgi"]["id"]);
     }
 
 

@@ -47,7 +47,7 @@ public class MasaSecPopup : PopUp
 
     public void onOdaoyuniptalReceived(JSONClass json)
     {
-        this.removeTable((string)json["id"]);
+        this.removeTable(json["id"]);
     }
 
     public void onOdaoyunekleReceived(JSONClass json)
@@ -57,7 +57,7 @@ public class MasaSecPopup : PopUp
 
     public void onOdaoyunbasladiReceived(JSONClass json)
     {
-        this.removeTable((string)json["id"]);
+        this.removeTable(json["id"]);
     }
 
     public void onKatilmaokReceived()
@@ -102,12 +102,12 @@ public class MasaSecPopup : PopUp
         {
             this.addTable(jSONArray[i].AsObject);
         }
-        this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (float)(this.tables.Count / 3 + 1) * this.layout.cellSize.y);
+        this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (this.tables.Count / 3 + 1) * this.layout.cellSize.y);
     }
 
     public void addTable(JSONClass tableInfo)
     {
-        if (this.tables.ContainsKey((string)tableInfo["id"]))
+        if (this.tables.ContainsKey(tableInfo["id"]))
         {
             this.updateTable(tableInfo);
         }
@@ -115,7 +115,7 @@ public class MasaSecPopup : PopUp
         {
             this.newTable(tableInfo);
         }
-        this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (float)(this.tables.Count / 3 + 1) * this.layout.cellSize.y);
+        this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (this.tables.Count / 3 + 1) * this.layout.cellSize.y);
     }
 
     public void removeTable(string id)
@@ -128,17 +128,17 @@ public class MasaSecPopup : PopUp
             }
             this.tables.Remove(id);
         }
-        this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (float)(this.tables.Count / 3 + 1) * this.layout.cellSize.y);
+        this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (this.tables.Count / 3 + 1) * this.layout.cellSize.y);
     }
 
     public void newTable(JSONClass tableInfo)
     {
-        TableButton tableButton = (TableButton)UnityEngine.Object.Instantiate(this.sample);
+        TableButton tableButton = UnityEngine.Object.Instantiate(this.sample);
         tableButton.transform.parent = this.sample.transform.parent;
         tableButton.transform.localScale = new Vector3(1f, 1f, 1f);
-        tableButton.initialize((string)tableInfo["id"], (string)tableInfo["uyebilgi"]["username"], (string)tableInfo["puan"], (string)tableInfo["sayi"], (string)tableInfo["sure"], int.Parse((string)tableInfo["katlamali"]) == 1, (string)tableInfo["uyebilgi"]["id"], bool.Parse((string)tableInfo["hemen"]));
+        tableButton.initialize(tableInfo["id"], tableInfo["uyebilgi"]["username"], tableInfo["puan"], tableInfo["sayi"], tableInfo["sure"], int.Parse(tableInfo["katlamali"]) == 1, tableInfo["uyebilgi"]["id"], bool.Parse(tableInfo["hemen"]));
         tableButton.gameObject.SetActive(true);
-        this.tables.Add((string)tableInfo["id"], tableButton);
+        this.tables.Add(tableInfo["id"], tableButton);
     }
 
     public void updateTable(JSONClass tableInfo)

@@ -188,18 +188,18 @@ public class MenuManager : MonoBehaviour
         GameStateController.siyah = new int[15];
         for (int i = 0; i < 15; i++)
         {
-            GameStateController.beyaz[i] = int.Parse((string)((JSONArray)(object)oyunInfo["pul_b"])[i]);
-            GameStateController.siyah[i] = int.Parse((string)((JSONArray)(object)oyunInfo["pul_s"])[i]);
+            GameStateController.beyaz[i] = int.Parse(((JSONArray)oyunInfo["pul_b"])[i]);
+            GameStateController.siyah[i] = int.Parse(((JSONArray)oyunInfo["pul_s"])[i]);
         }
-        GameStateController.puan = int.Parse((string)oyunInfo["puan"]);
+        GameStateController.puan = int.Parse(oyunInfo["puan"]);
         if (oyunInfo["durum"] == "rakipbekleniyor")
         {
             GameStateController.durum = 0;
         }
-        GameStateController.sure = int.Parse((string)oyunInfo["sure"]);
-        GameStateController.katlamali = int.Parse((string)oyunInfo["katlamali"]);
-        GameStateController.hemenOyna = bool.Parse((string)oyunInfo["hemenoyna"]);
-        JSONArray jSONArray = (JSONArray)(object)oyunInfo["oyuncular"];
+        GameStateController.sure = int.Parse(oyunInfo["sure"]);
+        GameStateController.katlamali = int.Parse(oyunInfo["katlamali"]);
+        GameStateController.hemenOyna = bool.Parse(oyunInfo["hemenoyna"]);
+        JSONArray jSONArray = (JSONArray)oyunInfo["oyuncular"];
         if (jSONArray[0]["id"] != GameSettings.myUser.Fuid.ToString())
         {
             GameSettings.parseLoginData(jSONArray[0].AsObject, false);
@@ -208,13 +208,13 @@ public class MenuManager : MonoBehaviour
         {
             GameSettings.parseLoginData(jSONArray[1].AsObject, false);
         }
-        GameSettings.currentPuan = long.Parse((string)oyunInfo["puan"]);
+        GameSettings.currentPuan = long.Parse(oyunInfo["puan"]);
         Fader.fade(6f, Color.black, true, 2);
     }
 
     public void onPuanReceived(JSONClass oyunInfo)
     {
-        GameSettings.myUser.Money = (string)oyunInfo["puan"];
+        GameSettings.myUser.Money = oyunInfo["puan"];
         this.updatePuan();
     }
 
@@ -240,14 +240,14 @@ public class MenuManager : MonoBehaviour
         JSONNode jSONNode = JSON.Parse(response);
         if (jSONNode != null)
         {
-            JSONArray jSONArray = (JSONArray)(object)jSONNode["rooms"];
+            JSONArray jSONArray = (JSONArray)jSONNode["rooms"];
             for (int i = 0; i < jSONArray.Count; i++)
             {
-                if (int.Parse((string)jSONArray[i]["online"]) > 0 && int.Parse((string)jSONArray[i]["online"]) < 145 && long.Parse(GameSettings.myUser.Money) >= long.Parse((string)jSONArray[i]["min"]) * 2L)
+                if (int.Parse(jSONArray[i]["online"]) > 0 && int.Parse(jSONArray[i]["online"]) < 145 && long.Parse(GameSettings.myUser.Money) >= long.Parse(jSONArray[i]["min"]) * 2L)
                 {
-                    MenuManager.game.ip = (string)jSONArray[i]["host"];
-                    MenuManager.game.port = int.Parse((string)jSONArray[i]["port"]);
-                    GameSettings.roomName = (string)jSONArray[i]["isim"];
+                    MenuManager.game.ip = jSONArray[i]["host"];
+                    MenuManager.game.port = int.Parse(jSONArray[i]["port"]);
+                    GameSettings.roomName = jSONArray[i]["isim"];
                     SocketController.getInstance().connectToGame(MenuManager.game,true);
                     break;
                 }
@@ -273,13 +273,13 @@ public class MenuManager : MonoBehaviour
 
     public void onOdamesajReceived(JSONClass oyunInfo)
     {
-        if (string.Compare((string)oyunInfo["uyebilgi"]["id"], GameSettings.myUser.Fuid, StringComparison.Ordinal) == 0)
+        if (string.Compare(oyunInfo["uyebilgi"]["id"], GameSettings.myUser.Fuid, StringComparison.Ordinal) == 0)
         {
-            this.chat.newMessage((string)oyunInfo["mesaj"], true, string.Empty);
+            this.chat.newMessage(oyunInfo["mesaj"], true, string.Empty);
         }
         else
         {
-            this.chat.newMessage((string)oyunInfo["mesaj"], false, Utils.GetFirstName((string)oyunInfo["uyebilgi"]["username"]));
+            this.chat.newMessage(oyunInfo["mesaj"], false, Utils.GetFirstName(oyunInfo["uyebilgi"]["username"]));
         }
     }
 

@@ -60,7 +60,7 @@ public class MultiPurposePop : MonoBehaviour
         www.LoadImageIntoTexture(textFb2);
         if (img != null)
         {
-            img.sprite = Sprite.Create(textFb2, new Rect(0f, 0f, (float)textFb2.width, (float)textFb2.height), new Vector2(0f, 0f));
+            img.sprite = Sprite.Create(textFb2, new Rect(0f, 0f, textFb2.width, textFb2.height), new Vector2(0f, 0f));
         }
         this.image.color = Color.white;
         this.button.enabled = true;
@@ -102,8 +102,8 @@ public class MultiPurposePop : MonoBehaviour
         SimpleJSON.JSONNode jSONNode = SimpleJSON.JSON.Parse(response);
         if (jSONNode != null && jSONNode["success"].AsBool)
         {
-            this.amount = (long)jSONNode["amount"].AsInt;
-            this.rateText = (string)jSONNode["message"];
+            this.amount = jSONNode["amount"].AsInt;
+            this.rateText = jSONNode["message"];
             base.Invoke("giveRateReward", 10f);
             UnityEngine.Debug.Log(jSONNode["device"]);
         }

@@ -57,7 +57,7 @@ public class OdaSecPopup : PopUp
         JSONNode jSONNode = JSON.Parse(response);
         if (jSONNode != null)
         {
-            JSONArray jSONArray = (JSONArray)(object)jSONNode["rooms"];
+            JSONArray jSONArray = (JSONArray)jSONNode["rooms"];
             int num = 0;
             string text = string.Empty;
             if (LocalizationManager.instance.GetLocalizedValue("playerText") != null)
@@ -71,7 +71,7 @@ public class OdaSecPopup : PopUp
             }
             for (int i = 0; i < jSONArray.Count; i++)
             {
-                int key = int.Parse((string)jSONArray[i]["id"]);
+                int key = int.Parse(jSONArray[i]["id"]);
                 ButtonOdaSec buttonOdaSec;
                 if (this.roomDict.ContainsKey(key))
                 {
@@ -79,16 +79,16 @@ public class OdaSecPopup : PopUp
                 }
                 else
                 {
-                    buttonOdaSec = (ButtonOdaSec)UnityEngine.Object.Instantiate(this.sample);
+                    buttonOdaSec = UnityEngine.Object.Instantiate(this.sample);
                     buttonOdaSec.transform.parent = this.sample.transform.parent;
                     this.roomDict.Add(key, buttonOdaSec);
                 }
-                buttonOdaSec.port = int.Parse((string)jSONArray[i]["port"]);
-                buttonOdaSec.ip = (string)jSONArray[i]["host"];
-                buttonOdaSec.kisi = int.Parse((string)jSONArray[i]["online"]);
-                buttonOdaSec.maxPara = int.Parse((string)jSONArray[i]["max"]);
-                buttonOdaSec.minPara = int.Parse((string)jSONArray[i]["min"]);
-                buttonOdaSec.odaIsmi.text = (string)jSONArray[i]["isim"];
+                buttonOdaSec.port = int.Parse(jSONArray[i]["port"]);
+                buttonOdaSec.ip = jSONArray[i]["host"];
+                buttonOdaSec.kisi = int.Parse(jSONArray[i]["online"]);
+                buttonOdaSec.maxPara = int.Parse(jSONArray[i]["max"]);
+                buttonOdaSec.minPara = int.Parse(jSONArray[i]["min"]);
+                buttonOdaSec.odaIsmi.text = jSONArray[i]["isim"];
                 buttonOdaSec.kisiSayisi.text = (string)jSONArray[i]["online"] + " " + text;
                 buttonOdaSec.paraAraligi.text = Utils.numberFormat(buttonOdaSec.minPara) + " - " + Utils.numberFormat(buttonOdaSec.maxPara);
                 buttonOdaSec.transform.localScale = new Vector3(1f, 1f, 1f);
@@ -102,7 +102,7 @@ public class OdaSecPopup : PopUp
                     buttonOdaSec.gameObject.SetActive(true);
                 }
             }
-            this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (float)(num / 4 + 1) * this.layout.cellSize.y);
+            this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (num / 4 + 1) * this.layout.cellSize.y);
         }
     }
 
@@ -151,7 +151,7 @@ public class OdaSecPopup : PopUp
             }
         }
         this.containerRect.transform.localPosition = new Vector2(0f, 0f);
-        this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (float)(num / 4 + 1) * this.layout.cellSize.y);
+        this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (num / 4 + 1) * this.layout.cellSize.y);
     }
 
     public void toggleAralikPopup()

@@ -12,13 +12,13 @@ public class OyunBittiPopup : PopUp
         base.open();
         bool flag = true;
         UnityEngine.Debug.Log(data["sebep"]);
-        if (string.Compare((string)data["kazanan"], "s", StringComparison.Ordinal) == 0)
+        if (string.Compare(data["kazanan"], "s", StringComparison.Ordinal) == 0)
         {
             flag = false;
         }
         if (flag != GameStateController.isPlayerWhite)
         {
-            if (string.Compare((string)data["sebep"], "oyunolsun", StringComparison.Ordinal) == 0)
+            if (string.Compare(data["sebep"], "oyunolsun", StringComparison.Ordinal) == 0)
             {
                 if (LocalizationManager.instance.GetLocalizedValue("rakipkabuletti") != null)
                 {

@@ -36,8 +36,8 @@ public class OyunKurPopup : PopUp
     public override void open()
     {
         base.open();
-        this.puanSlider.minValue = (float)GameSettings.min;
-        this.puanSlider.maxValue = (float)GameSettings.max;
+        this.puanSlider.minValue = GameSettings.min;
+        this.puanSlider.maxValue = GameSettings.max;
     }
 
     public void toggleKatlama()
