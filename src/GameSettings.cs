@@ -55,7 +55,7 @@ public static class GameSettings
         user.TopScore = GameSettings.getString(data["enyuksek"], "0");
         if (user.TotalGames > 0)
         {
-            user.WinPercentage = (float)user.WonGameCount / (float)user.TotalGames;
+            user.WinPercentage = (float)user.WonGameCount / user.TotalGames;
         }
         if (isMe)
         {
@@ -73,7 +73,7 @@ public static class GameSettings
         {
             return defaultValue;
         }
-        return (string)node;
+        return node;
     }
 
     public static string Md5(string strToEncrypt)

@@ -243,8 +243,7 @@ public class GameStateController : MonoBehaviour {
 			toggleZarButton (true);
 
 		} else {
-			bool a = String.Compare (oyunInfo ["renk"], "b", StringComparison.Ordinal) == 0;
-			Board.instance.gameRecord.Peek ().isWhite = a;
+			Board.instance.gameRecord.Peek ().isWhite = String.Compare (oyunInfo ["renk"], "b", StringComparison.Ordinal) == 0;
 			toggleZarButton(isPlayersTurn());
 		}
 	}

@@ -97,15 +97,15 @@ public class HTTPController : MonoBehaviour
 	public IEnumerator LoadHTTPImage(string url, Image img)
 	{
 		WWW www = new WWW(url);
-		Texture2D textFb2 = new Texture2D(128,128, TextureFormat.DXT1, false);
+		Texture2D texture = new Texture2D(128,128, TextureFormat.DXT1, false);
 
 		yield return www;
 
-		www.LoadImageIntoTexture(textFb2);
+		www.LoadImageIntoTexture(texture);
 
 		if(img != null && string.IsNullOrEmpty(www.error))
 		{
-			img.sprite = Sprite.Create(textFb2, new Rect(0, 0, textFb2.width, textFb2.height), new Vector2(0,0));
+			img.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0,0));
 		}
 	}
 	public bool isGuest(string fuid)

@@ -61,22 +61,22 @@ public class LoginManager : MonoBehaviour
         {
             return;
         }
-        JSONNode jSONNode = JSON.Parse(response);
-        if (jSONNode == null || jSONNode["uyebilgi"].AsObject == null)
+        JSONNode json = JSON.Parse(response);
+        if (json == null || json["uyebilgi"].AsObject == null)
         {
             return;
         }
-        GameSettings.parseLoginData(jSONNode["uyebilgi"].AsObject, true);
-        GameSettings.hashSecret = (string)jSONNode["uhash"];
+        GameSettings.parseLoginData(json["uyebilgi"].AsObject, true);
+        GameSettings.hashSecret = json["uhash"];
         GameSettings.facebookID = GameSettings.myUser.Fuid;
-        GameSettings.hediyePuan = (long)jSONNode["hediye"].AsInt;
+        GameSettings.hediyePuan = json["hediye"].AsInt;
         GameSettings.hediye = GameSettings.hediyePuan > 0L;
-        if (jSONNode["popup"] != null)
+        if (json["popup"] != null)
         {
-            MultiPurposePop.type = (string)jSONNode["popup"]["type"];
-            if (jSONNode["popup"]["data"] != null)
+            MultiPurposePop.type = json["popup"]["type"];
+            if (json["popup"]["data"] != null)
             {
-                MultiPurposePop.data = (string)jSONNode["popup"]["data"];
+                MultiPurposePop.data = json["popup"]["data"];
             }
             MultiPurposePop.isDestroyed = false;
         }

@@ -97,10 +97,10 @@ public class MasaSecPopup : PopUp
         this.title.text = GameSettings.roomName;
         this.min = GameSettings.min;
         this.max = GameSettings.max;
-        JSONArray jSONArray = (JSONArray)json["oyunlar"];
-        for (int i = 0; i < jSONArray.Count; i++)
+        JSONArray oyunlar = (JSONArray)json["oyunlar"];
+        for (int i = 0; i < oyunlar.Count; i++)
         {
-            this.addTable(jSONArray[i].AsObject);
+            this.addTable(oyunlar[i].AsObject);
         }
         this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (this.tables.Count / 3 + 1) * this.layout.cellSize.y);
     }
@@ -143,15 +143,7 @@ public class MasaSecPopup : PopUp
 
     public void updateTable(JSONClass tableInfo)
     {
-        string key = (string)tableInfo["id"];
-        TableButton tableButton = this.tables[key];
-        string username = (string)tableInfo["uyebilgi"]["username"];
-        string puan = (string)tableInfo["puan"];
-        string sayi = (string)tableInfo["sayi"];
-        string sure = (string)tableInfo["sure"];
-        bool katlamali = int.Parse((string)tableInfo["katlamali"]) == 1;
-        string fuid = (string)tableInfo["uyebilgi"]["id"];
-        bool hemenoyna = bool.Parse((string)tableInfo["hemen"]);
-        tableButton.initialize((string)tableInfo["id"], username, puan, sayi, sure, katlamali, fuid, hemenoyna);
+        TableButton tableButton = this.tables[tableInfo["id"]];
+        tableButton.initialize(tableInfo["id"], tableInfo["uyebilgi"]["username"], tableInfo["puan"], tableInfo["sayi"], tableInfo["sure"], int.Parse(tableInfo["katlamali"]) == 1, tableInfo["uyebilgi"]["id"], bool.Parse(tableInfo["hemen"]));
     }
 }

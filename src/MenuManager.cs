@@ -199,14 +199,14 @@ public class MenuManager : MonoBehaviour
         GameStateController.sure = int.Parse(oyunInfo["sure"]);
         GameStateController.katlamali = int.Parse(oyunInfo["katlamali"]);
         GameStateController.hemenOyna = bool.Parse(oyunInfo["hemenoyna"]);
-        JSONArray jSONArray = (JSONArray)oyunInfo["oyuncular"];
-        if (jSONArray[0]["id"] != GameSettings.myUser.Fuid.ToString())
+        JSONArray oyuncular = (JSONArray)oyunInfo["oyuncular"];
+        if (oyuncular[0]["id"] != GameSettings.myUser.Fuid.ToString())
         {
-            GameSettings.parseLoginData(jSONArray[0].AsObject, false);
+            GameSettings.parseLoginData(oyuncular[0].AsObject, false);
         }
         else
         {
-            GameSettings.parseLoginData(jSONArray[1].AsObject, false);
+            GameSettings.parseLoginData(oyuncular[1].AsObject, false);
         }
         GameSettings.currentPuan = long.Parse(oyunInfo["puan"]);
         Fader.fade(6f, Color.black, true, 2);
@@ -237,17 +237,17 @@ public class MenuManager : MonoBehaviour
 
     public void onRoomsData(string response)
     {
-        JSONNode jSONNode = JSON.Parse(response);
-        if (jSONNode != null)
+        JSONNode json = JSON.Parse(response);
+        if (json != null)
         {
-            JSONArray jSONArray = (JSONArray)jSONNode["rooms"];
-            for (int i = 0; i < jSONArray.Count; i++)
+            JSONArray rooms = (JSONArray)json["rooms"];
+            for (int i = 0; i < rooms.Count; i++)
             {
-                if (int.Parse(jSONArray[i]["online"]) > 0 && int.Parse(jSONArray[i]["online"]) < 145 && long.Parse(GameSettings.myUser.Money) >= long.Parse(jSONArray[i]["min"]) * 2L)
+                if (int.Parse(rooms[i]["online"]) > 0 && int.Parse(rooms[i]["online"]) < 145 && long.Parse(GameSettings.myUser.Money) >= long.Parse(rooms[i]["min"]) * 2L)
                 {
-                    MenuManager.game.ip = jSONArray[i]["host"];
-                    MenuManager.game.port = int.Parse(jSONArray[i]["port"]);
-                    GameSettings.roomName = jSONArray[i]["isim"];
+                    MenuManager.game.ip = rooms[i]["host"];
+                    MenuManager.game.port = int.Parse(rooms[i]["port"]);
+                    GameSettings.roomName = rooms[i]["isim"];
                     SocketController.getInstance().connectToGame(MenuManager.game,true);
                     break;
                 }
@@ -294,11 +294,10 @@ public class MenuManager : MonoBehaviour
 
     public void onHediyeData(string response)
     {
-        JSONNode jSONNode = JSON.Parse(response);
-        if (jSONNode != null)
+        JSONNode json = JSON.Parse(response);
+        if (json != null)
         {
-            bool asBool = jSONNode["success"].AsBool;
-            if (asBool)
+            if (json["success"].AsBool)
             {
                 this.hediyeKazan(10000L, "hoşgeldin bonusu kazandın");
             }

@@ -55,12 +55,12 @@ public class MultiPurposePop : MonoBehaviour
     public IEnumerator loadPopImage(string url, Image img)
     {
         WWW www = new WWW(url);
-        Texture2D textFb2 = new Texture2D(128, 128, TextureFormat.RGB24, false);
+        Texture2D texture = new Texture2D(128, 128, TextureFormat.RGB24, false);
         yield return www;
-        www.LoadImageIntoTexture(textFb2);
+        www.LoadImageIntoTexture(texture);
         if (img != null)
         {
-            img.sprite = Sprite.Create(textFb2, new Rect(0f, 0f, textFb2.width, textFb2.height), new Vector2(0f, 0f));
+            img.sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0f, 0f));
         }
         this.image.color = Color.white;
         this.button.enabled = true;
@@ -99,13 +99,13 @@ public class MultiPurposePop : MonoBehaviour
     public void onRateData(string response)
     {
         UnityEngine.Debug.Log(response);
-        SimpleJSON.JSONNode jSONNode = SimpleJSON.JSON.Parse(response);
-        if (jSONNode != null && jSONNode["success"].AsBool)
+        SimpleJSON.JSONNode json = SimpleJSON.JSON.Parse(response);
+        if (json != null && json["success"].AsBool)
         {
-            this.amount = jSONNode["amount"].AsInt;
-            this.rateText = jSONNode["message"];
+            this.amount = json["amount"].AsInt;
+            this.rateText = json["message"];
             base.Invoke("giveRateReward", 10f);
-            UnityEngine.Debug.Log(jSONNode["device"]);
+            UnityEngine.Debug.Log(json["device"]);
         }
     }
 

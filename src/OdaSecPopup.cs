@@ -54,24 +54,24 @@ public class OdaSecPopup : PopUp
 
     public void onRoomsData(string response)
     {
-        JSONNode jSONNode = JSON.Parse(response);
-        if (jSONNode != null)
+        JSONNode json = JSON.Parse(response);
+        if (json != null)
         {
-            JSONArray jSONArray = (JSONArray)jSONNode["rooms"];
-            int num = 0;
-            string text = string.Empty;
+            JSONArray rooms = (JSONArray)json["rooms"];
+            int shownRooms = 0;
+            string playerText = string.Empty;
             if (LocalizationManager.instance.GetLocalizedValue("playerText") != null)
             {
-                text = LocalizationManager.instance.GetLocalizedValue("playerText");
+                playerText = LocalizationManager.instance.GetLocalizedValue("playerText");
             }
             // A room no longer listed stays hidden; the rooms listed are shown again below.
             foreach (ButtonOdaSec oldButton in this.roomDict.Values)
             {
                 oldButton.gameObject.SetActive(false);
             }
-            for (int i = 0; i < jSONArray.Count; i++)
+            for (int i = 0; i < rooms.Count; i++)
             {
-                int key = int.Parse(jSONArray[i]["id"]);
+                int key = int.Parse(rooms[i]["id"]);
                 ButtonOdaSec buttonOdaSec;
                 if (this.roomDict.ContainsKey(key))
                 {
@@ -83,13 +83,13 @@ public class OdaSecPopup : PopUp
                     buttonOdaSec.transform.parent = this.sample.transform.parent;
                     this.roomDict.Add(key, buttonOdaSec);
                 }
-                buttonOdaSec.port = int.Parse(jSONArray[i]["port"]);
-                buttonOdaSec.ip = jSONArray[i]["host"];
-                buttonOdaSec.kisi = int.Parse(jSONArray[i]["online"]);
-                buttonOdaSec.maxPara = int.Parse(jSONArray[i]["max"]);
-                buttonOdaSec.minPara = int.Parse(jSONArray[i]["min"]);
-                buttonOdaSec.odaIsmi.text = jSONArray[i]["isim"];
-                buttonOdaSec.kisiSayisi.text = (string)jSONArray[i]["online"] + " " + text;
+                buttonOdaSec.port = int.Parse(rooms[i]["port"]);
+                buttonOdaSec.ip = rooms[i]["host"];
+                buttonOdaSec.kisi = int.Parse(rooms[i]["online"]);
+                buttonOdaSec.maxPara = int.Parse(rooms[i]["max"]);
+                buttonOdaSec.minPara = int.Parse(rooms[i]["min"]);
+                buttonOdaSec.odaIsmi.text = rooms[i]["isim"];
+                buttonOdaSec.kisiSayisi.text = (string)rooms[i]["online"] + " " + playerText;
                 buttonOdaSec.paraAraligi.text = Utils.numberFormat(buttonOdaSec.minPara) + " - " + Utils.numberFormat(buttonOdaSec.maxPara);
                 buttonOdaSec.transform.localScale = new Vector3(1f, 1f, 1f);
                 if (buttonOdaSec.minPara < this.min || buttonOdaSec.maxPara > this.max)
@@ -98,11 +98,11 @@ public class OdaSecPopup : PopUp
                 }
                 else
                 {
-                    num++;
+                    shownRooms++;
                     buttonOdaSec.gameObject.SetActive(true);
                 }
             }
-            this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (num / 4 + 1) * this.layout.cellSize.y);
+            this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (shownRooms / 4 + 1) * this.layout.cellSize.y);
         }
     }
 
@@ -137,7 +137,7 @@ public class OdaSecPopup : PopUp
 
     public void updateButtons()
     {
-        int num = 0;
+        int shownRooms = 0;
         foreach (KeyValuePair<int, ButtonOdaSec> current in this.roomDict)
         {
             if (current.Value.minPara < this.min || current.Value.maxPara > this.max)
@@ -146,12 +146,12 @@ public class OdaSecPopup : PopUp
             }
             else
             {
-                num++;
+                shownRooms++;
                 current.Value.gameObject.SetActive(true);
             }
         }
         this.containerRect.transform.localPosition = new Vector2(0f, 0f);
-        this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (num / 4 + 1) * this.layout.cellSize.y);
+        this.containerRect.sizeDelta = new Vector2(this.containerRect.rect.width, (shownRooms / 4 + 1) * this.layout.cellSize.y);
     }
 
     public void toggleAralikPopup()

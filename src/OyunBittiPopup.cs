@@ -10,37 +10,31 @@ public class OyunBittiPopup : PopUp
     public override void open(JSONClass data)
     {
         base.open();
-        bool flag = true;
+        bool beyazKazandi = true;
         UnityEngine.Debug.Log(data["sebep"]);
         if (string.Compare(data["kazanan"], "s", StringComparison.Ordinal) == 0)
         {
-            flag = false;
+            beyazKazandi = false;
         }
-        if (flag != GameStateController.isPlayerWhite)
+        if (beyazKazandi != GameStateController.isPlayerWhite)
         {
             if (string.Compare(data["sebep"], "oyunolsun", StringComparison.Ordinal) == 0)
             {
                 if (LocalizationManager.instance.GetLocalizedValue("rakipkabuletti") != null)
                 {
-                    string localizedValue = LocalizationManager.instance.GetLocalizedValue("rakipkabuletti");
-                    string localizedValue2 = LocalizationManager.instance.GetLocalizedValue("puankaybettiniz");
-                    this.text.text = localizedValue + (string)data["puan"] + localizedValue2;
+                    this.text.text = LocalizationManager.instance.GetLocalizedValue("rakipkabuletti") + (string)data["puan"] + LocalizationManager.instance.GetLocalizedValue("puankaybettiniz");
                     return;
                 }
             }
             else if (LocalizationManager.instance.GetLocalizedValue("oyunukaybettiniz") != null)
             {
-                string localizedValue3 = LocalizationManager.instance.GetLocalizedValue("oyunukaybettiniz");
-                string localizedValue4 = LocalizationManager.instance.GetLocalizedValue("puankaybettiniz");
-                this.text.text = localizedValue3 + (string)data["puan"] + localizedValue4;
+                this.text.text = LocalizationManager.instance.GetLocalizedValue("oyunukaybettiniz") + (string)data["puan"] + LocalizationManager.instance.GetLocalizedValue("puankaybettiniz");
                 return;
             }
         }
         else if (LocalizationManager.instance.GetLocalizedValue("oyunukazandiniz") != null)
         {
-            string localizedValue5 = LocalizationManager.instance.GetLocalizedValue("oyunukazandiniz");
-            string localizedValue6 = LocalizationManager.instance.GetLocalizedValue("puankazandiniz");
-            this.text.text = localizedValue5 + (string)data["puan"] + localizedValue6;
+            this.text.text = LocalizationManager.instance.GetLocalizedValue("oyunukazandiniz") + (string)data["puan"] + LocalizationManager.instance.GetLocalizedValue("puankazandiniz");
         }
     }
 }
