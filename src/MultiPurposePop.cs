@@ -64,7 +64,6 @@ public class MultiPurposePop : MonoBehaviour
         }
         this.image.color = Color.white;
         this.button.enabled = true;
-        yield break;
     }
 
     public void OnButtonPressed()

@@ -62,7 +62,6 @@ public class PopUp : MonoBehaviour
         }
         this.group.alpha = 0f;
         base.gameObject.SetActive(false);
-        yield break;
     }
 
     public virtual IEnumerator DestroyRoutine()
@@ -75,7 +74,6 @@ public class PopUp : MonoBehaviour
         this.group.alpha = 0f;
         base.gameObject.SetActive(false);
         UnityEngine.Object.Destroy(base.gameObject);
-        yield break;
     }
 
     public virtual IEnumerator openRoutine()
@@ -86,6 +84,5 @@ public class PopUp : MonoBehaviour
             yield return false;
         }
         this.group.alpha = 1f;
-        yield break;
     }
 }
