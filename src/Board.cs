@@ -446,17 +446,17 @@ public class Board : MonoBehaviour{
     }
 
     public Movement pulOynat(Movement move, bool isWhite, int oyuncuIndex = -1) {
-        int[] myPieces, havenPieces;
+        int[] rivalPieces, ownPieces;
         if (isWhite) {
-            myPieces = move.endingBoardState.pul_s;
-            havenPieces = move.endingBoardState.pul_b;
+            rivalPieces = move.endingBoardState.pul_s;
+            ownPieces = move.endingBoardState.pul_b;
         } else {
-            myPieces = move.endingBoardState.pul_b;
-            havenPieces = move.endingBoardState.pul_s;
+            rivalPieces = move.endingBoardState.pul_b;
+            ownPieces = move.endingBoardState.pul_s;
         }
         if (oyuncuIndex == -1) {
-            for (int i = 0; i < havenPieces.Length; i++) {
-                if (havenPieces[i] == move.startingIndex) {
+            for (int i = 0; i < ownPieces.Length; i++) {
+                if (ownPieces[i] == move.startingIndex) {
                     oyuncuIndex = i;
                 }
             }
@@ -465,8 +465,8 @@ public class Board : MonoBehaviour{
         if (move.endingIndex > 0 && move.endingIndex < 25) {
             int rivalPul = -1;
             int sayac = 0;
-            for (int i = 0; i < myPieces.Length; i++) {
-                if (move.endingIndex == myPieces[i]) {
+            for (int i = 0; i < rivalPieces.Length; i++) {
+                if (move.endingIndex == rivalPieces[i]) {
                     sayac++;
                     rivalPul = i;
                     if (sayac > 1) {
@@ -475,32 +475,32 @@ public class Board : MonoBehaviour{
                 }
             }
             if (sayac == 0) {
-                havenPieces[oyuncuIndex] = move.endingIndex;
+                ownPieces[oyuncuIndex] = move.endingIndex;
             } else if (rivalPul != -1) {
-                havenPieces[oyuncuIndex] = move.endingIndex;
+                ownPieces[oyuncuIndex] = move.endingIndex;
                 if (isWhite) {
-                    myPieces[rivalPul] = 91;
+                    rivalPieces[rivalPul] = 91;
                 } else {
-                    myPieces[rivalPul] = 90;
+                    rivalPieces[rivalPul] = 90;
                 }
             } else {
                 return null;
             }
             return move;
         }
-        else if (topluyorMu(havenPieces, isWhite)) {
+        else if (topluyorMu(ownPieces, isWhite)) {
             //beyaz bitirmek icin
             if (move.endingIndex == 25 || move.endingIndex == 93) {
                 if (isWhite) {
                     move.endingIndex = 93;
-                    havenPieces[oyuncuIndex] = move.endingIndex;
+                    ownPieces[oyuncuIndex] = move.endingIndex;
                     return move;
                 }
             }
             if (move.endingIndex == 0 || move.endingIndex == 92) {
                 if (!isWhite) {
                     move.endingIndex = 92;
-                    havenPieces[oyuncuIndex] = move.endingIndex;
+                    ownPieces[oyuncuIndex] = move.endingIndex;
                     return move;
                 }
             }
@@ -508,27 +508,27 @@ public class Board : MonoBehaviour{
             if (isWhite) {
                 if (move.endingIndex > 25 || move.endingIndex == 93)
                 {
-                    for (int i = 0; i < havenPieces.Length; i++) {
-                        if (havenPieces[i] != 93 && havenPieces[i] < move.startingIndex)
+                    for (int i = 0; i < ownPieces.Length; i++) {
+                        if (ownPieces[i] != 93 && ownPieces[i] < move.startingIndex)
                         {
                             return null;
                         }
                     }
                     move.endingIndex = 93;
-                    havenPieces[oyuncuIndex] = move.endingIndex;
+                    ownPieces[oyuncuIndex] = move.endingIndex;
                     return move;
                 }
 
             } else if (!isWhite) {
                 if (move.endingIndex < 0 || move.endingIndex == 92) {
-                    for (int i = 0; i < havenPieces.Length; i++) {
-                        if (havenPieces[i] != 92 && havenPieces[i] > move.startingIndex)
+                    for (int i = 0; i < ownPieces.Length; i++) {
+                        if (ownPieces[i] != 92 && ownPieces[i] > move.startingIndex)
                         {
                             return null;
                         }
                     }
                     move.endingIndex = 92;
-                    havenPieces[oyuncuIndex] = move.endingIndex;
+                    ownPieces[oyuncuIndex] = move.endingIndex;
                     return move;
                 }
             }
