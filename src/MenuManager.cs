@@ -133,11 +133,11 @@ public class MenuManager : MonoBehaviour
     public void assignText()
     {
         this.mainProfileNameText.text = GameSettings.myUser.Name;
-        this.mainMlText.text = Utils.numberFormat(long.Parse(GameSettings.myUser.Money)) + string.Empty;
+        this.mainMlText.text = Utils.numberFormat(long.Parse(GameSettings.myUser.Money));
         this.mainLevelText.text = GameSettings.myUser.Level;
         this.mainXpText.text = GameSettings.myUser.Experience + "/42";
         this.popupNameText.text = GameSettings.myUser.Name;
-        this.popupScoreText.text = Utils.numberFormat(long.Parse(GameSettings.myUser.Money)) + string.Empty;
+        this.popupScoreText.text = Utils.numberFormat(long.Parse(GameSettings.myUser.Money));
         this.popupSeviyeText.text = GameSettings.myUser.Level;
         this.popupOynadiText.text = GameSettings.myUser.TotalGames.ToString();
         this.popupKazandiText.text = GameSettings.myUser.WonGameCount.ToString();
@@ -226,8 +226,8 @@ public class MenuManager : MonoBehaviour
 
     public void updatePuan()
     {
-        this.mainMlText.text = Utils.numberFormat(long.Parse(GameSettings.myUser.Money)) + string.Empty;
-        this.popupScoreText.text = Utils.numberFormat(long.Parse(GameSettings.myUser.Money)) + string.Empty;
+        this.mainMlText.text = Utils.numberFormat(long.Parse(GameSettings.myUser.Money));
+        this.popupScoreText.text = Utils.numberFormat(long.Parse(GameSettings.myUser.Money));
     }
 
     public void onOdaUyeListesiReceived(JSONClass oyunInfo)
